@@ -112,9 +112,9 @@ public class CreateWorld : MonoBehaviour
             listTInfos.Add(new TransformInfo(t.position, t.rotation));
         }
 
-        // The loop ends before angle reaches 1, so the last frame can stop short of 90 degrees.
-        // The snapping below covers the rest.
-        for (float angle = 0.0f; angle < 1.0f; angle += stepsize)
+        // The last pass comes once angle has reached 1, where the curve holds its end value, so the
+        // turn ends at the full 90 degrees and not up to a frame's step short of it.
+        for (float angle = 0.0f; angle < 1.0f + stepsize; angle += stepsize)
         {
             // wait a frame
             yield return null;
