@@ -122,6 +122,7 @@ public class Object
     {
         GameObject source = original.gameObject;
         GameObject copy = new GameObject(source.name + "(Clone)") { tag = source.tag, layer = source.layer };
+        // Every object's Transform comes first, and the copy has its own.
         foreach (Component c in source.components.Skip(1))
         {
             Component clone = (Component)c.MemberwiseClone();
