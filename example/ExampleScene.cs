@@ -1,10 +1,11 @@
+using System;
 using UnityEngine;
 using UnityStandardAssets.Characters.FirstPerson;
 
 // The scene that Unity's editor would hold, built in code: the player, the world and two doors.
 public class ExampleScene
 {
-    public const float FrameTime = 1 / 60f;
+    private const float FrameTime = 1 / 60f;
     private const int DoorLayer = 8;
 
     public readonly Transform player;
@@ -44,6 +45,14 @@ public class ExampleScene
     }
 
     public void Frame(params KeyCode[] keys) => EngineLoop.RunFrame(FrameTime, keys);
+
+    public void Wait(float seconds)
+    {
+        for (int frames = (int)Math.Round(seconds / FrameTime); frames > 0; frames--)
+        {
+            Frame();
+        }
+    }
 
     public GameObject[] Blocks() => EngineLoop.objects.FindAll(g => g.tag == "Block").ToArray();
 

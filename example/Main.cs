@@ -21,10 +21,7 @@ while ((line = Console.ReadLine()) != null)
             scene.Frame(words[0] == "k" ? KeyCode.K : KeyCode.F);
             break;
         case "wait":
-            for (int i = 0; i < Math.Round(Number(1) / ExampleScene.FrameTime); i++)
-            {
-                scene.Frame();
-            }
+            scene.Wait(Number(1));
             break;
         case "blocks":
             foreach (GameObject block in scene.Blocks())

@@ -255,7 +255,8 @@ public struct RaycastHit
 
 public static class Physics
 {
-    public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+    internal static readonly Vector3 defaultGravity = new Vector3(0, -9.81f, 0);
+    public static Vector3 gravity = defaultGravity;
 
     // The nearest box on the mask's layers along a unit direction; a box that holds the start is not hit.
     public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
@@ -301,7 +302,7 @@ public static class EngineLoop
         waiting.Clear();
         frame = 0;
         Time.now = 0;
-        Physics.gravity = new Vector3(0, -9.81f, 0);
+        Physics.gravity = Physics.defaultGravity;
     }
 
     public static void RunFrame(float deltaTime, params KeyCode[] keys)

@@ -57,9 +57,9 @@ public class JobTests
         scene.player.position = new Vector3(3, 8, 2);
         Pose[] before = Poses();
         scene.Frame(KeyCode.K);
-        Wait(1);
+        scene.Wait(1);
         scene.Frame(KeyCode.K);
-        Wait(3);
+        scene.Wait(3);
         Assert.Equal(1, Plays("Swoosh"));
         AssertTurned(before, 0, layer => layer > 0);
         Near(new Vector3(10, 20, 0), scene.Blocks()[9].transform.position);
@@ -69,7 +69,7 @@ public class JobTests
         scene.player.position = new Vector3(2, 14, 3);
         before = Poses();
         scene.Frame(KeyCode.K);
-        Wait(4);
+        scene.Wait(4);
         AssertTurned(before, 1, layer => layer > 1);
     }
 
@@ -83,7 +83,7 @@ public class JobTests
         scene.Frame();
         Pose[] before = Poses();
         scene.Frame(KeyCode.K);
-        Wait(4);
+        scene.Wait(4);
         AssertTurned(before, axis, layer => layer != stillLayer);
     }
 
@@ -92,33 +92,25 @@ public class JobTests
     {
         Vector3[] closed = scene.leaves.Select(l => l.position).ToArray();
         scene.Frame(KeyCode.F);
-        Wait(6);
+        scene.Wait(6);
         Assert.Equal(closed, scene.leaves.Select(l => l.position));
 
         scene.player.position = new Vector3(45, 0, -24);
         scene.Frame();
         scene.Frame(KeyCode.F);
-        Wait(5.5f);
+        scene.Wait(5.5f);
         Vector3[] open = { new Vector3(48, 0, -25), new Vector3(42, 0, -25), new Vector3(42, 0, -19), new Vector3(48, 0, -19) };
         for (int i = 0; i < 4; i++)
         {
             Near(open[i], scene.leaves[i].position, 0.02f);
         }
-        Wait(4);
+        scene.Wait(4);
         Near(open[0], scene.leaves[0].position, 0.02f);
-        Wait(6);
+        scene.Wait(6);
         Assert.Equal(closed, scene.leaves.Select(l => l.position));
     }
 
     private record Pose(Vector3 position, Vector3 turned);
-
-    private void Wait(float seconds)
-    {
-        for (int i = 0; i < seconds * 60; i++)
-        {
-            scene.Frame();
-        }
-    }
 
     private int Plays(string clip) => output.ToString().Split('\n').Count(l => l.Trim() == "plays " + clip);
 
@@ -129,9 +121,10 @@ public class JobTests
     private void AssertTurned(Pose[] before, int axis, Func<int, bool> turns)
     {
         Pose[] after = Poses();
+        GameObject[] blocks = scene.Blocks();
         for (int i = 0; i < before.Length; i++)
         {
-            Vector3 was = before[i].position, now = after[i].position, angles = scene.Blocks()[i].transform.rotation.eulerAngles;
+            Vector3 was = before[i].position, now = after[i].position, angles = blocks[i].transform.rotation.eulerAngles;
             bool turned = !Same(before[i].turned, after[i].turned);
             Assert.Equal(turns((int)Math.Round(was[axis] / 10)), turned);
             Assert.True(turned || Same(was, now));
