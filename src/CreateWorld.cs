@@ -56,7 +56,7 @@ public class CreateWorld : MonoBehaviour
             {
                 for (int z = 0; z < NumberOfSides; z++)
                 {
-                    Transform t = (Transform)Instantiate(BuildingBlock, new Vector3(x * elementScale, y * elementScale, z * elementScale), Quaternion.Euler(new Vector3(180, 0, 0)));
+                    Transform t = Instantiate(BuildingBlock, new Vector3(x * elementScale, y * elementScale, z * elementScale), Quaternion.Euler(new Vector3(180, 0, 0)));
                     listCubes.Add(t);
                     listCubesTmp.Add(t);
                     nCubes++;
