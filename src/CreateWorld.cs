@@ -65,7 +65,7 @@ public class CreateWorld : MonoBehaviour
         }
     }
 
-    IEnumerator ChangeCubesTest()
+    IEnumerator ChangeCubes()
     {
         float stepsize = 0.0f;
         float lastFrameStart = Time.time;
@@ -237,7 +237,7 @@ public class CreateWorld : MonoBehaviour
         {
             isTurning = true;
             audioSourceTech.PlayOneShot(Swoosh);
-            StartCoroutine(ChangeCubesTest());
+            StartCoroutine(ChangeCubes());
         }
     }
 }
