@@ -8,12 +8,12 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Each test builds the example's scene anew and runs its frames as the example does.
-public class JobTests
+public class GameTests
 {
     private readonly ExampleScene scene = new ExampleScene();
     private readonly StringWriter output = new StringWriter();
 
-    public JobTests()
+    public GameTests()
     {
         Console.SetOut(output);
     }
